@@ -5,10 +5,8 @@ namespace Sydenor.Workflow.Activities
     using System.ComponentModel;
     using System.Workflow.ComponentModel;
     using System.Workflow.ComponentModel.Compiler;
-    using System.Workflow.ComponentModel.Serialization;
     using System.Workflow.Runtime;
     using Microsoft.SharePoint;
-    using Microsoft.SharePoint.Security;
     using Microsoft.SharePoint.WorkflowActions;
 
     public partial class UpdateListItem : Activity

@@ -4,7 +4,6 @@ using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
 using System.Security.Principal;
 using System.Threading;
-using Microsoft.SharePoint.UserCode;
 using System.Security;
 using System.Net;
 using Sydenor.SharePoint.WarmUp.Feature;

@@ -2,7 +2,6 @@ using System;
 using System.Web;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.ApplicationPages;
-using Microsoft.SharePoint.Security;
 using Microsoft.SharePoint.Utilities;
 using Microsoft.SharePoint.WebControls;
 using Sydenor.SharePoint.WarmUp.Feature;
