@@ -35,9 +35,7 @@ namespace Microsoft.SharePoint
 
     public class SPException : Exception
     {
-        public SPException(string message) : base(message)
-        {
-        }
+        public SPException(string message) : base(message) { }
     }
 
     public class SPContext
@@ -68,9 +66,7 @@ namespace Microsoft.SharePoint
         // Opens a site collection of the farm by its id.
         public SPSite(Guid id)
             : this(SPWebService.ContentService.WebApplications.Concat(SPWebService.AdministrationService.WebApplications)
-                .SelectMany(application => application.Sites).First(site => site.ID == id))
-        {
-        }
+                .SelectMany(application => application.Sites).First(site => site.ID == id)) { }
 
         private SPSite(SPSite site)
         {
@@ -85,9 +81,7 @@ namespace Microsoft.SharePoint
 
         public SPWebCollection AllWebs { get; }
 
-        public void Dispose()
-        {
-        }
+        public void Dispose() { }
     }
 
     public class SPWebCollection : SPBaseCollection<SPWeb>
@@ -120,9 +114,7 @@ namespace Microsoft.SharePoint
 
         public SPListCollection Lists { get; } = new SPListCollection();
 
-        public void Dispose()
-        {
-        }
+        public void Dispose() { }
     }
 
     public class SPListCollection : SPBaseCollection<SPList>
@@ -182,13 +174,9 @@ namespace Microsoft.SharePoint
 
     public abstract class SPFeatureReceiver
     {
-        public virtual void FeatureActivated(SPFeatureReceiverProperties properties)
-        {
-        }
+        public virtual void FeatureActivated(SPFeatureReceiverProperties properties) { }
 
-        public virtual void FeatureDeactivating(SPFeatureReceiverProperties properties)
-        {
-        }
+        public virtual void FeatureDeactivating(SPFeatureReceiverProperties properties) { }
     }
 
     public class SPFeatureReceiverProperties
@@ -227,20 +215,14 @@ namespace Microsoft.SharePoint
 
     public class SPLongOperation : IDisposable
     {
-        public SPLongOperation(Page page)
-        {
-        }
+        public SPLongOperation(Page page) { }
 
-        public void Begin()
-        {
-        }
+        public void Begin() { }
 
         // The stand-in shows no progress page: it only redirects the response.
         public void End(string url, SPRedirectFlags flags, HttpContext context, string queryString) => context.Response.Redirect(url, false);
 
-        public void Dispose()
-        {
-        }
+        public void Dispose() { }
     }
 }
 
@@ -297,9 +279,7 @@ namespace Microsoft.SharePoint.Administration
         public SPSiteCollection Sites { get; }
 
         // The farm lives in memory, so there is nothing more to save.
-        public void Update()
-        {
-        }
+        public void Update() { }
     }
 
     public class SPSiteCollection : SPBaseCollection<SPSite>
@@ -321,13 +301,9 @@ namespace Microsoft.SharePoint.Administration
 
     public enum SPJobLockType { None, ContentDatabase, Job }
 
-    public class SPServer
-    {
-    }
+    public class SPServer { }
 
-    public abstract class SPSchedule
-    {
-    }
+    public abstract class SPSchedule { }
 
     public class SPMinuteSchedule : SPSchedule
     {
@@ -340,9 +316,7 @@ namespace Microsoft.SharePoint.Administration
 
     public class SPJobDefinition
     {
-        public SPJobDefinition()
-        {
-        }
+        public SPJobDefinition() { }
 
         public SPJobDefinition(string name, SPWebApplication webApplication, SPServer server, SPJobLockType lockType)
         {
@@ -363,9 +337,7 @@ namespace Microsoft.SharePoint.Administration
 
         public virtual string Description => string.Empty;
 
-        public virtual void Execute(Guid targetInstanceId)
-        {
-        }
+        public virtual void Execute(Guid targetInstanceId) { }
 
         public void Delete() => WebApplication.JobDefinitions.Items.Remove(this);
     }
@@ -379,17 +351,13 @@ namespace Microsoft.SharePoint.Utilities
 
 namespace Microsoft.SharePoint.WebControls
 {
-    public class InputFormTextBox : System.Web.UI.WebControls.TextBox
-    {
-    }
+    public class InputFormTextBox : System.Web.UI.WebControls.TextBox { }
 }
 
 namespace Microsoft.SharePoint.ApplicationPages
 {
     // Central Administration's pages check the user's rights; the stand-in lets every user in.
-    public class OperationsPage : System.Web.UI.Page
-    {
-    }
+    public class OperationsPage : System.Web.UI.Page { }
 }
 
 namespace Microsoft.SharePoint.WorkflowActions

@@ -20,9 +20,7 @@ namespace System.Workflow.ComponentModel
 
     public sealed class ActivityExecutionContext
     {
-        internal ActivityExecutionContext()
-        {
-        }
+        internal ActivityExecutionContext() { }
     }
 
     public class Activity
@@ -54,9 +52,7 @@ namespace System.Workflow.ComponentModel.Compiler
     [AttributeUsage(AttributeTargets.Property)]
     public sealed class ValidationOptionAttribute : Attribute
     {
-        public ValidationOptionAttribute(ValidationOption validationOption)
-        {
-        }
+        public ValidationOptionAttribute(ValidationOption validationOption) { }
     }
 }
 

@@ -37,10 +37,9 @@ namespace Sydenor.SharePoint.WarmUp
         {
             SPWebService webService = SPWebService.ContentService;
             SPWebApplicationCollection webApplicationCollection = webService.WebApplications;
-            // The job is attached to the central administration application, which is also in the
-            // content service list only if SharePoint puts it there, so it is requested separately
-            // first.
-            AwakeWebApplication(webService, this.WebApplication.Id);
+            // The job is attached to the central administration application, which the content
+            // service does not hold, so it is looked up in the administration service first.
+            AwakeWebApplication(SPWebService.AdministrationService, this.WebApplication.Id);
             foreach (SPWebApplication webApplication in webApplicationCollection)
             {
                 AwakeWebApplication(webService, webApplication.Id);
