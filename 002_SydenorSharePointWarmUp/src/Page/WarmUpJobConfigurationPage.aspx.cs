@@ -21,7 +21,7 @@ namespace Sydenor.SharePoint.WarmUp.Page
                 // which is central administration.
                 if (SPContext.Current.Site.WebApplication.Properties.ContainsKey(WarmUpInfo.AdditionalUrlPropertyName))
                 {
-                    AdditionalUrl.Text = SPContext.Current.Site.WebApplication.Properties[WarmUpInfo.AdditionalUrlPropertyName] as string;
+                    AdditionalUrl.Text = (SPContext.Current.Site.WebApplication.Properties[WarmUpInfo.AdditionalUrlPropertyName] as string).Replace('\t', '\n');
                 }
                 else
                 {
@@ -37,9 +37,8 @@ namespace Sydenor.SharePoint.WarmUp.Page
             using (SPLongOperation operation = new SPLongOperation(this))
             {
                 operation.Begin();
-                // The text box value is stored as entered; the job expects addresses separated by
-                // tabs.
-                SPContext.Current.Site.WebApplication.Properties[WarmUpInfo.AdditionalUrlPropertyName] = AdditionalUrl.Text;
+                // The text box holds an address a line; the job expects addresses separated by tabs.
+                SPContext.Current.Site.WebApplication.Properties[WarmUpInfo.AdditionalUrlPropertyName] = AdditionalUrl.Text.Replace("\r", string.Empty).Replace('\n', '\t');
                 SPContext.Current.Site.WebApplication.Update();
                 // The long operation shows a progress page while the property is saved, then
                 // redirects to the monitoring page.
