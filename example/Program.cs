@@ -63,8 +63,15 @@ namespace Sydenor.Example
                 { "ListItem", item.ID },
                 { "ItemProperties", properties },
             });
-            instance.Start();
-            Console.WriteLine($"UpdateListItem with ListId {listId} returned {instance.GetWorkflowDefinition().ExecutionStatus}; after:");
+            try
+            {
+                instance.Start();
+                Console.WriteLine($"UpdateListItem with ListId {listId} returned {instance.GetWorkflowDefinition().ExecutionStatus}; after:");
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine($"UpdateListItem with ListId {listId} failed ({e.GetType().Name}: {e.Message}); after:");
+            }
             PrintItem(list.GetItemById(item.ID), fields);
         }
 

@@ -1,5 +1,6 @@
 // Stand-in of Workflow Foundation 3's runtime, for running this project's code here: activities keep
-// their dependency property values, and a started workflow instance runs its activity's Execute at once.
+// their dependency property values, and a started workflow instance runs its activity's Execute at once
+// (an exception from it comes out of Start, where WF3 would terminate the instance).
 using System.Collections.Generic;
 
 namespace System.Workflow.ComponentModel

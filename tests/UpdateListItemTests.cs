@@ -1,3 +1,4 @@
+using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Workflow.ComponentModel;
@@ -52,9 +53,9 @@ namespace Sydenor.Tests
         }
 
         [Fact]
-        public void ListIdThatIsNotAGuidChangesNothingAndStillCloses()
+        public void ListIdThatIsNotAGuidFailsTheActionAndChangesNothing()
         {
-            Assert.Equal(ActivityExecutionStatus.Closed, Run("Tasks", new Hashtable { { "Status", "Approved" } }));
+            Assert.Throws<FormatException>(() => Run("Tasks", new Hashtable { { "Status", "Approved" } }));
 
             Assert.Equal("Not Started", list.GetItemById(itemId)["Status"]);
         }

@@ -115,7 +115,7 @@ namespace Sydenor.Workflow.Activities
             }
             catch (Exception)
             {
-
+                throw;
             }
 
             return ActivityExecutionStatus.Closed;

@@ -71,12 +71,13 @@ namespace Sydenor.SharePoint.WarmUp
                 SPSiteCollection siteCollection = webService.WebApplications[(Guid)param].Sites;
                 foreach (SPSite site in siteCollection)
                 {
-                    // SPSite and SPWeb objects from these enumerations are not disposed here.
                     SPWebCollection webCollection = site.AllWebs;
                     foreach (SPWeb web in webCollection)
                     {
                         AwakeURL(web.Url);
+                        web.Dispose();
                     }
+                    site.Dispose();
                 }
             });
             awakeThread.Start(webApplicationId);
