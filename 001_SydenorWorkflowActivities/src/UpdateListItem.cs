@@ -95,19 +95,16 @@ namespace Sydenor.Workflow.Activities
                     {
                         using (SPWeb theWeb = theSite.AllWebs[this.__Context.Web.ID])
                         {
+                            SPList theList = theWeb.Lists[new Guid(ListId)];
+
+                            SPListItem item = theList.GetItemById(ListItem);
+
+                            foreach (string key in ItemProperties.Keys)
                             {
-                                Guid g = new Guid(ListId);
-                                SPList theList = theWeb.Lists[g];
-
-                                SPListItem item = theList.GetItemById(ListItem);
-
-                                foreach (string key in ItemProperties.Keys)
-                                {
-                                    item[key] = ItemProperties[key].ToString();
-                                }
-                                
-                                item.Update();
+                                item[key] = ItemProperties[key].ToString();
                             }
+                            
+                            item.Update();
                         }
                     }
 
