@@ -87,33 +87,26 @@ namespace Sydenor.Workflow.Activities
 
         protected override ActivityExecutionStatus Execute(ActivityExecutionContext executionContext)
         {
-            try
+            SPSecurity.RunWithElevatedPrivileges(delegate()
             {
-                SPSecurity.RunWithElevatedPrivileges(delegate()
+                using (SPSite theSite = new SPSite(this.__Context.Web.Site.ID))
                 {
-                    using (SPSite theSite = new SPSite(this.__Context.Web.Site.ID))
+                    using (SPWeb theWeb = theSite.AllWebs[this.__Context.Web.ID])
                     {
-                        using (SPWeb theWeb = theSite.AllWebs[this.__Context.Web.ID])
+                        SPList theList = theWeb.Lists[new Guid(ListId)];
+
+                        SPListItem item = theList.GetItemById(ListItem);
+
+                        foreach (string key in ItemProperties.Keys)
                         {
-                            SPList theList = theWeb.Lists[new Guid(ListId)];
-
-                            SPListItem item = theList.GetItemById(ListItem);
-
-                            foreach (string key in ItemProperties.Keys)
-                            {
-                                item[key] = ItemProperties[key].ToString();
-                            }
-                            
-                            item.Update();
+                            item[key] = ItemProperties[key].ToString();
                         }
+                        
+                        item.Update();
                     }
+                }
 
-                });
-            }
-            catch (Exception)
-            {
-                throw;
-            }
+            });
 
             return ActivityExecutionStatus.Closed;
         }
