@@ -36,11 +36,10 @@ namespace Sydenor.SharePoint.WarmUp
         public override void Execute(Guid targetInstanceId)
         {
             SPWebService webService = SPWebService.ContentService;
-            SPWebApplicationCollection webApplicationCollection = webService.WebApplications;
             // The job is attached to the central administration application, which the content
             // service does not hold, so it is looked up in the administration service first.
             AwakeWebApplication(SPWebService.AdministrationService, this.WebApplication.Id);
-            foreach (SPWebApplication webApplication in webApplicationCollection)
+            foreach (SPWebApplication webApplication in webService.WebApplications)
             {
                 AwakeWebApplication(webService, webApplication.Id);
             }
@@ -52,8 +51,7 @@ namespace Sydenor.SharePoint.WarmUp
                 if (URLList.Trim().Length > 0)
                 {
                     // Addresses are stored tab-separated; blank entries between tabs are skipped.
-                    string[] URLs = URLList.Split('\t');
-                    foreach (string URL in URLs)
+                    foreach (string URL in URLList.Split('\t'))
                     {
                         if (URL.Trim().Length > 0)
                             AwakeURL(URL);
@@ -68,11 +66,9 @@ namespace Sydenor.SharePoint.WarmUp
             // request is sent and the job never waits for the sites.
             Thread awakeThread = new Thread(delegate(object param)
             {
-                SPSiteCollection siteCollection = webService.WebApplications[(Guid)param].Sites;
-                foreach (SPSite site in siteCollection)
+                foreach (SPSite site in webService.WebApplications[(Guid)param].Sites)
                 {
-                    SPWebCollection webCollection = site.AllWebs;
-                    foreach (SPWeb web in webCollection)
+                    foreach (SPWeb web in site.AllWebs)
                     {
                         AwakeURL(web.Url);
                         web.Dispose();
@@ -89,12 +85,12 @@ namespace Sydenor.SharePoint.WarmUp
             {
                 // One thread per address; exceptions from a bad URI or client setup are swallowed
                 // so one entry cannot stop the others.
-                Thread awakeURLThread = new Thread(new ParameterizedThreadStart(delegate(object param)
+                Thread awakeURLThread = new Thread(delegate(object param)
                 {
                     try
                     {
                         Uri uri = new Uri((string)param);
-                        Debug.WriteLine(string.Format("Request on {0}", uri.ToString()));
+                        Debug.WriteLine(string.Format("Request on {0}", uri));
                         WebClient client = new WebClient();
                         // Requests run as the timer service account, so it needs read access on
                         // every site to get a real page.
@@ -104,7 +100,7 @@ namespace Sydenor.SharePoint.WarmUp
                         client.DownloadStringAsync(uri);
                     }
                     catch (Exception) { }
-                }));
+                });
                 awakeURLThread.Start(url);
             }
             catch (Exception) { }
